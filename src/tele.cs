@@ -579,8 +579,7 @@ namespace ascom_clr_cs {
                 // before it goes to the driver.
                 System.DateTime t = System.DateTime.SpecifyKind(System.DateTime.FromOADate(Value1 - 2415018.5), System.DateTimeKind.Utc);
                 ActTele.UTCDate = t;
-                // This branch returns 0 even when the date was set.
-                return 0;
+                return 1;
               }
               case comrSetCoordinates: {
                 ActTele.SiteLongitude = Value1 * 360 / (2 * Math.PI);
