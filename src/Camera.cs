@@ -500,7 +500,11 @@ namespace ascom_clr_cs
 				if (!c.Connected)
 					return false;
 
-				if (c.ReadoutModes.Count > 0)
+				// As in EnumerateReadModes, a driver that throws on ReadoutModes has no named modes.
+				int n;
+				try { n = c.ReadoutModes.Count; }
+				catch { n = 0; }
+				if (n > 0)
 				{
 					// The short cast wraps indexes beyond the short range, and the range check is
 					// applied to that wrapped value.
@@ -686,11 +690,13 @@ namespace ascom_clr_cs
 			ASCOM.DriverAccess.Camera c = GetCameraFromHandle(DriverHandle);
 			try
 			{
-				// The cooler is switched off before disconnecting. Any failure is swallowed so the
-				// slot is still freed.
-				c.CoolerOn = false;
-				if (c.Connected)
-					c.Connected = false;
+				// The cooler is switched off before disconnecting. A camera without cooler control,
+				// or one that can't disconnect, is still disposed, and any failure is swallowed so
+				// the slot is still freed.
+				try { c.CoolerOn = false; }
+				catch { }
+				try { if (c.Connected) c.Connected = false; }
+				catch { }
 				c.Dispose();
 			}
 			catch

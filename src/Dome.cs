@@ -33,14 +33,14 @@ namespace ascom_clr_cs
 
 			try
 			{
-				// If connecting fails, ActDome stays assigned even though false is returned, so
-				// later calls will still see a dome.
+				// If connecting fails, the driver is deleted again, so a later create can try anew.
 				ActDome = new ASCOM.DriverAccess.Dome(n);
 				ActDome.Connected = true;
 				return true;
 			}
 			catch
 			{
+				DeleteDomeDriver();
 				return false;
 			}
 		}
@@ -51,13 +51,14 @@ namespace ascom_clr_cs
 			{
 				try
 				{
-					// If Connected or Dispose throws, ActDome is not cleared and further creates
-					// are refused.
-					ActDome.Connected = false;
+					// A dome that can't disconnect is still disposed, and ActDome is cleared
+					// whatever throws, so a new dome can be created.
+					try { ActDome.Connected = false; }
+					catch {}
 					ActDome.Dispose();
-					ActDome = null;
 				}
 				catch {}
+				ActDome = null;
 			}
 		}
 	

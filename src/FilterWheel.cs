@@ -46,8 +46,9 @@ namespace ascom_clr_cs
 				w = new ASCOM.DriverAccess.FilterWheel(n);
 				Wheels.Insert(DriverHandle, w);
 			}
+			// A wheel that can't connect is disposed and its slot freed, so false is returned.
 			try { w.Connected = true; }
-			catch { }
+			catch { w.Dispose(); Wheels[DriverHandle] = null; }
 
 			return (null != Wheels[DriverHandle]);
 		}
@@ -56,8 +57,9 @@ namespace ascom_clr_cs
 		{
 			ASCOM.DriverAccess.FilterWheel w = GetWheelFromHandle(DriverHandle);
 			try {
-				if (w.Connected)
-					w.Connected = false;
+				// A wheel that can't disconnect is still disposed.
+				try { if (w.Connected) w.Connected = false; }
+				catch {}
 				w.Dispose(); 
 			}
 			catch {}

@@ -72,13 +72,14 @@ namespace ascom_clr_cs {
       string PDN = DriverName.ToString();
       if(ActFocuser == null) {
         try {
-          // Any failure in creating or connecting is reported as false; ActFocuser may then keep a
-          // driver that never connected.
+          // Any failure in creating or connecting is reported as false, and a driver that never
+          // connected is deleted again.
           ActFocuser = new ASCOM.DriverAccess.Focuser(PDN);
           ActFocuser.Connected = true;
           return true;
         }
         catch {
+          DeleteFocuserDriver();
           return false;
         }
       }
@@ -93,7 +94,9 @@ namespace ascom_clr_cs {
     /// </summary>
     public static void DeleteFocuserDriver() {
       if(ActFocuser != null) {
-        ActFocuser.Connected = false;
+        // A focuser that can't disconnect, such as a lost device, is still disposed.
+        try { ActFocuser.Connected = false; }
+        catch {; }
         ActFocuser.Dispose();
         ActFocuser = null;
       }
@@ -242,9 +245,11 @@ namespace ascom_clr_cs {
               case gbCommand_InitGetState: {
                 Value = true;
                 // Refreshes the whole cache used by FocuserGetValue in a single call; a failure on
-                // any property leaves the fields before it updated.
+                // any property leaves the fields before it updated. A focuser without a temperature
+                // sensor reads 0 degrees and the refresh goes on.
                 Position = ActFocuser.Position;
-                Temperature = ActFocuser.Temperature;
+                try { Temperature = ActFocuser.Temperature; }
+                catch { Temperature = 0; }
                 TempCompensation = ActFocuser.TempComp;
                 Connected = ActFocuser.Connected;
                 Moving = ActFocuser.IsMoving;

@@ -172,6 +172,8 @@ namespace ascom_clr_cs {
           return 1;
         }
         catch {
+          // A driver that failed to connect or to give its rates is deleted again.
+          DeleteTeleDriver();
           return 0;
         }
       }
@@ -181,16 +183,18 @@ namespace ascom_clr_cs {
     }
 
     /// <summary>
-    /// Errors are ignored; ActTele stays set if Disconnect or Dispose throws.
+    /// Errors are ignored; a telescope that can't disconnect is still disposed, and ActTele is
+    /// cleared either way.
     /// </summary>
     public static void DeleteTeleDriver() {
       try {
         if(ActTele != null) {
-          ActTele.Connected = false;
+          try { ActTele.Connected = false; }
+          catch {; }
           ActTele.Dispose();
-          ActTele = null;
         }
       } catch {; } 
+      ActTele = null;
     }
 
     public static bool TeleGetBooleanParameter(int Index, out bool Value) {

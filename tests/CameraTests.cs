@@ -8,6 +8,17 @@ using Sim = ASCOM.DriverAccess;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+/// <summary>Runs an action while the simulated devices of one kind are unplugged.</summary>
+static class Unplug
+{
+	public static void While(string kind, System.Action action)
+	{
+		Sim.Driver.Unplugged.Add(kind);
+		try { action(); }
+		finally { Sim.Driver.Unplugged.Remove(kind); }
+	}
+}
+
 public class CameraTests
 {
 	static int Open(out Sim.Camera device)
@@ -40,6 +51,18 @@ public class CameraTests
 		Assert.NotSame(first, again);
 		Camera.DeleteCameraDriver(a);
 		Camera.DeleteCameraDriver(b);
+	}
+
+	[Fact]
+	public void DeleteReleasesACameraWithoutCoolerControlOrThatCannotDisconnect()
+	{
+		int h = Open(out Sim.Camera c);
+		c.CanSetCCDTemperature = false;
+		Camera.DeleteCameraDriver(h);
+		Assert.False(c.Connected);
+		h = Open(out c);
+		Unplug.While("Camera", () => Camera.DeleteCameraDriver(h));
+		Assert.False(c.Connected);
 	}
 
 	[Theory]
@@ -127,6 +150,10 @@ public class CameraTests
 		Assert.Equal(new[] { "Slow", "Fast" }, Modes(h));
 		Assert.True(Camera.SetReadMode(h, 1));
 		Assert.True(c.FastReadout);
+		c.ReadoutModes = null;
+		Assert.Equal(new[] { "Slow", "Fast" }, Modes(h));
+		Assert.True(Camera.SetReadMode(h, 0));
+		Assert.False(c.FastReadout);
 		Camera.DeleteCameraDriver(h);
 	}
 

@@ -34,6 +34,14 @@ public class DomeTests
 	}
 
 	[Fact]
+	public void ADomeThatCannotConnectIsReleased()
+	{
+		Unplug.While("Dome", () => Assert.False(Dome.CreateDomeDriver(new StringBuilder("ASCOM.Simulator.Dome"))));
+		Open();
+		Dome.DeleteDomeDriver();
+	}
+
+	[Fact]
 	public void ReadingsWithAndWithoutADome()
 	{
 		Assert.False(Dome.DomeGetValue(1, out _));

@@ -31,6 +31,22 @@ public class FilterWheelTests
 	}
 
 	[Fact]
+	public void AWheelThatCannotConnectOrDisconnectIsReleased()
+	{
+		int h = Open();
+		var wheel = Sim.Driver.Made.OfType<Sim.FilterWheel>().Last();
+		int failed = -1;
+		Unplug.While("FilterWheel", () =>
+		{
+			FilterWheel.DeleteFilterWheelDriver(h);
+			Assert.False(FilterWheel.CreateFilterWheelDriver(new StringBuilder("ASCOM.Simulator.FilterWheel"), out failed));
+		});
+		Assert.False(wheel.Connected);
+		Assert.Equal(failed, Open());
+		FilterWheel.DeleteFilterWheelDriver(failed);
+	}
+
+	[Fact]
 	public void ListsTheFiltersWithTheirOffsets()
 	{
 		int h = Open();

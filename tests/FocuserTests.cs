@@ -50,6 +50,29 @@ public class FocuserTests
 	}
 
 	[Fact]
+	public void RefreshGoesOnWithoutATemperatureSensor()
+	{
+		var f = Open();
+		Assert.True(Command(100));
+		Assert.True(Command(102));
+		f.HasTemperatureSensor = false;
+		Assert.True(Command(100));
+		Assert.Equal(1, Value(3));
+		Focuser.DeleteFocuserDriver();
+	}
+
+	[Fact]
+	public void AFocuserThatCannotConnectOrDisconnectIsReleased()
+	{
+		Unplug.While("Focuser", () => Assert.False(Focuser.CreateFocuserDriver(new StringBuilder("ASCOM.Simulator.Focuser"))));
+		var f = Open();
+		Unplug.While("Focuser", Focuser.DeleteFocuserDriver);
+		Assert.False(f.Connected);
+		Open();
+		Focuser.DeleteFocuserDriver();
+	}
+
+	[Fact]
 	public void IntegerParametersAndAStepSizeBelowOneUnit()
 	{
 		var f = Open();

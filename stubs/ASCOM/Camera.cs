@@ -11,9 +11,10 @@ namespace ASCOM.DriverAccess
 	public class Camera : Driver
 	{
 		private short gain = 10, binX = 1, binY = 1, readoutMode;
-		private bool fastReadout;
+		private bool fastReadout, coolerOn;
 		private double setpoint;
 		private int[,] image;
+		private ArrayList readoutModes = new ArrayList { "Normal", "Low noise" };
 
 		public Camera(string progId) : base(progId, "Camera") { }
 
@@ -32,7 +33,12 @@ namespace ASCOM.DriverAccess
 		public short BayerOffsetY { get; set; } = 0;
 		public short GainMin { get; set; } = 10;
 		public short GainMax { get; set; } = 60;
-		public ArrayList ReadoutModes { get; set; } = new ArrayList { "Normal", "Low noise" };
+		/// <summary>Null: the driver has no named read modes, and reading them throws.</summary>
+		public ArrayList ReadoutModes
+		{
+			get { return readoutModes ?? throw new NotSupportedException("ReadoutModes"); }
+			set { readoutModes = value; }
+		}
 		public bool CanFastReadout { get; set; }
 		public bool CanAsymmetricBin { get; set; }
 		public bool CanStopExposure { get; set; } = true;
@@ -75,7 +81,12 @@ namespace ASCOM.DriverAccess
 			set { if (!CanFastReadout) throw new NotSupportedException("FastReadout"); fastReadout = value; }
 		}
 
-		public bool CoolerOn { get; set; }
+		/// <summary>A camera that can't set its temperature has no cooler to switch.</summary>
+		public bool CoolerOn
+		{
+			get { return coolerOn; }
+			set { if (!CanSetCCDTemperature) throw new NotSupportedException("CoolerOn"); coolerOn = value; }
+		}
 
 		public double SetCCDTemperature
 		{

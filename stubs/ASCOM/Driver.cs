@@ -10,7 +10,12 @@ namespace ASCOM.DriverAccess
 		/// <summary>Every device this stand-in has made, oldest first, for a test to read.</summary>
 		public static readonly List<Driver> Made = new List<Driver>();
 
+		/// <summary>The simulator's setup: the kinds whose device is unplugged, so that connecting or
+		/// disconnecting throws, as a driver does when it can't reach its device.</summary>
+		public static readonly HashSet<string> Unplugged = new HashSet<string>();
+
 		private readonly string kind;
+		private bool connected;
 
 		protected Driver(string progId, string kind)
 		{
@@ -26,7 +31,11 @@ namespace ASCOM.DriverAccess
 			return "ASCOM.Simulator." + kind;
 		}
 
-		public bool Connected { get; set; }
+		public bool Connected
+		{
+			get { return connected; }
+			set { if (Unplugged.Contains(kind)) throw new InvalidOperationException(kind + " is unplugged"); connected = value; }
+		}
 
 		public string Name { get { return kind + " simulator"; } }
 
@@ -39,9 +48,10 @@ namespace ASCOM.DriverAccess
 				throw new InvalidOperationException("disconnect before the setup");
 		}
 
+		/// <summary>Releases the driver without a word to the device, so it works unplugged too.</summary>
 		public void Dispose()
 		{
-			Connected = false;
+			connected = false;
 		}
 
 		protected static void Check(bool valid, string what)

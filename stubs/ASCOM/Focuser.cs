@@ -18,7 +18,13 @@ namespace ASCOM.DriverAccess
 		public int MaxIncrement { get; set; } = 1000;
 		public double StepSize { get; set; } = 2.5;
 		public bool TempCompAvailable { get; set; } = true;
-		public double Temperature { get; set; } = 12.5;
+		public bool HasTemperatureSensor { get; set; } = true;
+
+		/// <summary>Without a sensor, reading the temperature throws.</summary>
+		public double Temperature
+		{
+			get { return HasTemperatureSensor ? 12.5 : throw new NotSupportedException("Temperature"); }
+		}
 
 		public int Position { get; private set; } = 2500;
 
