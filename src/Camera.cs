@@ -509,7 +509,7 @@ namespace ascom_clr_cs
 					// The short cast wraps indexes beyond the short range, and the range check is
 					// applied to that wrapped value.
 					m = (short)Index;
-					if ((m >= 0) && (m < c.ReadoutModes.Count))
+					if ((m >= 0) && (m < n))
 					{
 						c.ReadoutMode = (short)m;
 						return true;
