@@ -36,7 +36,7 @@ namespace ascom_clr_cs {
     private const int giAlignment = 0;
     private const int giMaxPulseGuideTime = 1;
     /// <summary>
-    /// Version indexes are matched in TeleGetIntegerParameter as bare numbers and always return 0.
+    /// Version indexes always return 0.
     /// </summary>
     private const int giVersion1 = 128;
     private const int giVersion2 = 129;
@@ -283,10 +283,10 @@ namespace ascom_clr_cs {
           Value = int.MaxValue;
           return true;
         }
-        case 128:
-        case 129:
-        case 130:
-        case 131: {
+        case giVersion1:
+        case giVersion2:
+        case giVersion3:
+        case giVersion4: {
           Value = 0;
           return true;
         }
@@ -452,8 +452,8 @@ namespace ascom_clr_cs {
     }
 
     public static bool TeleGetValue(int Index, out double Value) {
-      if(Index == 0) {
-        // Index 0 is the maximum pulse guide time, always reported as int.MaxValue.
+      if(Index == gfMaxPulseGuideTime) {
+        // The maximum pulse guide time is always reported as int.MaxValue.
         Value = int.MaxValue;
         return true;
       }
