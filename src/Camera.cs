@@ -181,9 +181,8 @@ namespace ascom_clr_cs
 						// without throwing.
 						try
 						{
-							double dummy;
-							dummy = c.GainMin; dummy = c.GainMax;
-							dummy = c.Gain;
+							_ = c.GainMin; _ = c.GainMax;
+							_ = c.Gain;
 							Value = true;
 						}
 						catch
@@ -613,7 +612,6 @@ namespace ascom_clr_cs
 			{
 				Array m = (System.Array)c.ImageArray;
 				Int32 w = m.GetLength(0), h, i, j;
-				UInt16 Value;
 				int wr = 0;
 
 				if (w <= 0)
@@ -626,8 +624,7 @@ namespace ascom_clr_cs
 					for (i = 0; (i < w) && (wr < BufferLen); i++, wr += 2)
 					{
 						// Values outside the range of UInt16 wrap when cast.
-						Value = (UInt16)Convert.ToInt32(m.GetValue(i, h - j - 1));
-						*pBufferAdr = Value;
+						*pBufferAdr = (UInt16)Convert.ToInt32(m.GetValue(i, h - j - 1));
 						pBufferAdr++;
 					}
 				}
@@ -641,8 +638,7 @@ namespace ascom_clr_cs
 
 		public static void ChooseCamera(out StringBuilder DriverName)
 		{
-			string n = ASCOM.DriverAccess.Camera.Choose("");
-			DriverName = new StringBuilder(n);
+			DriverName = new StringBuilder(ASCOM.DriverAccess.Camera.Choose(""));
 		}
 
 		public static bool CreateCameraDriver(StringBuilder DriverName, out int DriverHandle)

@@ -12,14 +12,9 @@ namespace ascom_clr_cs
 	{
 		private static ASCOM.DriverAccess.Dome ActDome;
 
-		static Dome()
-		{
-		}
-
 		public static void ChoseDome(out StringBuilder DriverName)
 		{
-			String n = ASCOM.DriverAccess.Dome.Choose("");
-			DriverName = new StringBuilder(n);
+			DriverName = new StringBuilder(ASCOM.DriverAccess.Dome.Choose(""));
 		}
 	
 		public static bool CreateDomeDriver(StringBuilder DriverName)
@@ -236,7 +231,7 @@ namespace ascom_clr_cs
 							// yields false rather than a failure.
 							try	
 							{
-								double dummy = ActDome.Azimuth;
+								_ = ActDome.Azimuth;
 								Value = true;
 								return true;
 							}

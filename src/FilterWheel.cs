@@ -20,8 +20,7 @@ namespace ascom_clr_cs
 
 		public static void ChooseFilterWheel(out StringBuilder DriverName)
 		{
-			String n = ASCOM.DriverAccess.FilterWheel.Choose("");
-			DriverName =  new StringBuilder(n);
+			DriverName = new StringBuilder(ASCOM.DriverAccess.FilterWheel.Choose(""));
 		}
 	
 		public static bool CreateFilterWheelDriver(StringBuilder DriverName, out int DriverHandle)

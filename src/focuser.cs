@@ -59,9 +59,7 @@ namespace ascom_clr_cs {
     /// unchanged.
     /// </summary>
     public static void ChoseFocuser(out System.Text.StringBuilder DriverName) {
-
-      string PDN = ASCOM.DriverAccess.Focuser.Choose("");
-      DriverName = new System.Text.StringBuilder(PDN);
+      DriverName = new System.Text.StringBuilder(ASCOM.DriverAccess.Focuser.Choose(""));
     }
 
     /// <summary>

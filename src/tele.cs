@@ -108,9 +108,7 @@ namespace ascom_clr_cs {
 
 
     public static void ChoseTele(out System.Text.StringBuilder DriverName) {
-
-      string PDN = ASCOM.DriverAccess.Telescope.Choose("");
-      DriverName = new System.Text.StringBuilder(PDN);
+      DriverName = new System.Text.StringBuilder(ASCOM.DriverAccess.Telescope.Choose(""));
     }
 
     /// <summary>
@@ -130,8 +128,7 @@ namespace ascom_clr_cs {
           // Builds the speed list from the primary axis rates only; the secondary axis receives
           // the same speeds.
           IAxisRates Ax = ActTele.AxisRates(TelescopeAxes.axisPrimary);
-          System.Collections.IEnumerator e;
-          e = Ax.GetEnumerator();
+          IEnumerator e = Ax.GetEnumerator();
           // The enumerator is advanced once before the loop, and again at the end of each pass, so
           // Current is valid inside the body.
           e.Reset();
@@ -162,13 +159,12 @@ namespace ascom_clr_cs {
             e.MoveNext();
           }
           // Fills the status cache once on connect; the results are discarded.
-          int tmpVal;
-          TeleGetIntegerParameter(getiInitGetTracking, out tmpVal);
-          TeleGetIntegerParameter(getiInitGetHemisphere, out tmpVal);
-          TeleGetIntegerParameter(getiInitGetPierSide, out tmpVal);
-          TeleGetIntegerParameter(getiInitGetLocation, out tmpVal);
-          TeleGetIntegerParameter(getiInitGetJD, out tmpVal);
-          TeleGetIntegerParameter(getiInitGetState, out tmpVal);
+          TeleGetIntegerParameter(getiInitGetTracking, out _);
+          TeleGetIntegerParameter(getiInitGetHemisphere, out _);
+          TeleGetIntegerParameter(getiInitGetPierSide, out _);
+          TeleGetIntegerParameter(getiInitGetLocation, out _);
+          TeleGetIntegerParameter(getiInitGetJD, out _);
+          TeleGetIntegerParameter(getiInitGetState, out _);
           return 1;
         }
         catch {
