@@ -157,11 +157,11 @@ namespace ascom_clr_cs
 					case gbpDebayerXOdd:
 						// Only the parity of the Bayer offset matters; for example, an offset of 3
 						// gives true and an offset of 2 gives false.
-						Value = ((c.BayerOffsetX % 2) == 0) ? false : true;
+						Value = c.BayerOffsetX % 2 != 0;
 						return true;
 
 					case gbpDebayerYOdd:
-						Value = ((c.BayerOffsetY % 2) == 0) ? false : true;
+						Value = c.BayerOffsetY % 2 != 0;
 						return true;
 
 					case gbpGuide:

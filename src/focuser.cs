@@ -118,21 +118,21 @@ namespace ascom_clr_cs {
               }
               case gStatus_TempCompensation: {
                 // Booleans are returned as 1 or 0 because every value goes out as a double.
-                if(TempCompensation == true)
+                if(TempCompensation)
                   Value = 1;
                 else
                   Value = 0;
                 return true;
               }
               case gStatus_Connected: {
-                if(Connected==true)
+                if(Connected)
                   Value = 1;
                 else
                   Value = 0;
                 return true;
               }
               case gStatus_Moving: {
-                if(Moving==true) {
+                if(Moving) {
                   Value = 1;
                 } else {
                   Value = 0;
@@ -281,7 +281,7 @@ namespace ascom_clr_cs {
     public static void FocuserMove(int steps) {
       if(ActFocuser != null) {
         try {
-          if (ActFocuser.Absolute==true)
+          if (ActFocuser.Absolute)
             ActFocuser.Move(ActFocuser.Position + steps);
           else
             ActFocuser.Move(steps);

@@ -320,7 +320,7 @@ namespace ascom_clr_cs {
             case getiInitGetTracking: {
               // Tracking codes: 1 = off, 2 = sidereal, 3 = lunar, 4 = solar, 5 = King. An unlisted
               // rate keeps the previous code.
-              if(ActTele.Tracking==true) {
+              if(ActTele.Tracking) {
                 switch(ActTele.TrackingRate) {
                   case DriveRates.driveSidereal: {
                     status_Tracking = 2;
@@ -488,7 +488,7 @@ namespace ascom_clr_cs {
         try {
           switch(Command) {
               case comcGetStatus: {
-                if(ActTele.Connected==true)
+                if(ActTele.Connected)
                     return 1;
                 else
                     return 0;
