@@ -5,11 +5,11 @@ using ASCOM.DriverAccess;
 namespace ascom_clr_cs {
 	public class Focuser {
     // Status variables
-    private const int gStatus_Position = 1;
     /// <summary>
     /// Status codes read by FocuserGetValue; they return values cached by the InitGetState command,
     /// not live driver reads.
     /// </summary>
+    private const int gStatus_Position = 1;
     private const int gStatus_Temperature = 2;
     private const int gStatus_TempCompensation = 3;
     private const int gStatus_Connected = 4;
